@@ -5,7 +5,7 @@ using System.Reflection;
 using cs_net_lib;
 using FenraVik.GenericViewer;
 using Tekla.Structures.Filtering;
-using Tekla.Structures.Filtering.Categories.PartFilterExpressions;
+using static Tekla.Structures.Filtering.Categories.PartFilterExpressions;
 using Tekla.Structures.Model;
 
 /// <summary>
@@ -15,7 +15,7 @@ class FinishProperty : GenericProperty
 {
     public override string PropertyId => Constants.Object_Finish;
 
-    public override string PropertyName => Loc.Localization.GetText("fenravik_PropertyFinish_Part");
+    public override string PropertyName => cs_net_lib.Loc.Localization.GetText("fenravik_PropertyFinish_Part");
 
     public override bool ContainsValue(PartData part, string value)
     {

@@ -15,7 +15,7 @@ class MaterialProperty : GenericProperty
 {
     public override string PropertyId => Constants.Object_Material;
 
-    public override string PropertyName => Loc.Localization.GetText("fenravik_PropertyMaterial_Part");
+    public override string PropertyName => cs_net_lib.Loc.Localization.GetText("fenravik_PropertyMaterial_Part");
 
     public override bool ContainsValue(PartData part, string value)
     {

@@ -5,7 +5,7 @@ using System.Reflection;
 using cs_net_lib;
 using FenraVik.GenericViewer;
 using Tekla.Structures.Filtering;
-using Tekla.Structures.Filtering.Categories.PartFilterExpressions;
+using static Tekla.Structures.Filtering.Categories.PartFilterExpressions;
 using Tekla.Structures.Model;
 
 /// <summary>
@@ -16,7 +16,7 @@ class NumericClassProperty : GenericProperty
 {
     public override string PropertyId => Constants.Object_Class;
 
-    public override string PropertyName => Loc.Localization.GetText("fenravik_PropertyClass_Part");
+    public override string PropertyName => cs_net_lib.Loc.Localization.GetText("fenravik_PropertyClass_Part");
 
     public override bool ContainsValue(PartData part, string value)
     {

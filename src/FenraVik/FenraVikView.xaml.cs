@@ -13,7 +13,7 @@ namespace FenraVik
     public partial class FenraVikView : UserControl
     {
         /// <summary>
-        /// The matching XAML declares no child elements, so this control renders nothing.
+        /// The matching XAML shows the three panels, each bound to its view model.
         /// </summary>
         public FenraVikView()
         {

@@ -9,7 +9,6 @@ using Tekla.Structures.Model.UI;
 using Tekla.Structures.TeklaStructuresInternal;
 using TeklaStructures = Tekla.Structures;
 using FenraVik.AssemblyViewer;
-using Tekla.Structures.Catalogs;
 using FenraVik.GenericViewer;
 
 namespace FenraVik

@@ -9,6 +9,7 @@ using Tekla.Structures.Dialog;
 using Tekla.Structures.Model;
 using Tekla.Structures.Model.UI;
 using Assembly = Tekla.Structures.Model.Assembly;
+using ModelObjectSelector = Tekla.Structures.Model.UI.ModelObjectSelector;
 
 namespace FenraVik.AssemblyViewer
 {

@@ -186,6 +186,7 @@ namespace FenraVik.GenericViewer
             _events.ModelObjectChanged += ModelChanged;
             _events.ModelLoad += ModelOpenedUpdated;
             _events.Register();
+            InitiliazeProperties();
         }
 
         private MenuItem BuildContextMenu(GenericProperty property)
@@ -211,8 +212,8 @@ namespace FenraVik.GenericViewer
             }
             catch (Exception exception)
             {
-                // This fallback throws in turn if no listed property has the id "Length".
-                _currentProperty = _properties.First(e => e.PropertyId == "Length");
+                // No saved property, or an id that no property has: the first listed property.
+                _currentProperty = _properties.First();
                 _currentProperty.Initialize(string.Empty);
                 exception.ToString();
             }

@@ -37,6 +37,11 @@ namespace FenraVik.GenericViewer
             private set => _data = value;
         }
 
+        /// <summary>
+        /// The value as text, for string filters and parsing.
+        /// </summary>
+        public string DataString => Data?.ToString();
+
         public bool IsSelected
         {
             get => _isSelected;

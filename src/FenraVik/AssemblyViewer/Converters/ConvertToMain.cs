@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using cs_net_lib.Loc;
+using Localization = cs_net_lib.Loc.Localization;
 
 namespace FenraVik.AssemblyViewer.Converters
 {

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using Fusion;
+using Tekla.Structures.Model;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FenraVik.Tests
+{
+    /// <summary>Plays Tekla: opens a new empty model and starts FenraVik in it with a Host.</summary>
+    internal static class TestModel
+    {
+        public static string PanelSaveFile =>
+            Path.Combine(Path.GetDirectoryName(typeof(FenraVikViewModel).Assembly.Location), "panelsave.ini");
+
+        /// <summary>A first run: no saved panel settings, a new model folder.</summary>
+        public static FenraVikViewModel StartFenraVik()
+        {
+            File.Delete(PanelSaveFile);
+            ModelHandler.Open(Path.Combine(Path.GetTempPath(), "fenravik-" + Guid.NewGuid().ToString("N")));
+            return new FenraVikViewModel { Host = new Host() };
+        }
+
+        public static string ModelPath => new Model().GetInfo().ModelPath;
+    }
+}
