@@ -23,11 +23,11 @@ class ListedPropertyOne : GenericProperty
     public override string PropertyName => cs_net_lib.Loc.Localization.GetText ("Position");
 
     /// <summary>
-    /// Only string data is prefix-matched. Any other value goes to the base rule.
+    /// The value's text is prefix-matched; a row without a value goes to the base rule.
     /// </summary>
     public override bool ContainsValue(PartData part, string value)
     {
-        if(value != null && part.Data is string str)
+        if(value != null && part.DataString is string str)
         {
             foreach (var item in value.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries))
             {
