@@ -325,10 +325,8 @@ namespace FenraVik.AssemblyViewer
         /// <param name="assembly">Ассамблея, от которой идем вверх</param>
         private void FindAssemblies(Assembly assembly)
         {
-            // The backing field is incremented, so no change notification is raised; the count
-            // also accumulates across calls because nothing resets it. For a three-level chain it
-            // grows by 3 per call.
-            _countAssemblies++;
+            // Counted through the property, so the view is told; SelectionHandle resets it first.
+            CountAssemblies++;
 
             // Если у сборки есть родительская сборка, то сохраняем ее и идем выше
             var parent = assembly.GetAssembly();
@@ -376,6 +374,7 @@ namespace FenraVik.AssemblyViewer
 
             // Прогоняем все Ассамблеи до верха модели, чтобы узнать где же они сидят
             _ssAssemblies.Clear();
+            _countAssemblies = 0;
             // Precondition: the list must be cleared first, since FindAssemblies only appends.
             FindAssemblies(assembly);
 
