@@ -135,9 +135,8 @@ namespace FenraVik.PhaseVisualizer
                 if (SetValue<string>(ref _SearchFilter, value))
                 {
                     List<MyPhase> filteredPhaseList = new List<MyPhase>();
-                    // Each space-separated word is matched on its own and the hits are
-                    // concatenated, so a phase matching two words is listed twice; e.g. "1 2"
-                    // lists phase 12 twice.
+                    // Each space-separated word is matched on its own; a phase that matches
+                    // several words is listed once.
                     foreach (var item in _SearchFilter.Split(' ').Where(e => !string.IsNullOrEmpty(e)))
                         foreach (MyPhase source in OriginalPhaseCollection.Where(e => e.PhaseName.Contains(item) || e.PhaseNumber.ToString().Contains(item) || e.PhaseComment1.Contains(item)).ToList())
                             filteredPhaseList.Add(source);
@@ -147,7 +146,7 @@ namespace FenraVik.PhaseVisualizer
                     if (filteredPhaseList.Count() == 0)
                         FilteredPhaseCollection = OriginalPhaseCollection;
                     else
-                        FilteredPhaseCollection = filteredPhaseList.OrderBy(e => e.PhaseNumber).ToList();
+                        FilteredPhaseCollection = filteredPhaseList.Distinct().OrderBy(e => e.PhaseNumber).ToList();
                 }
 
             }
