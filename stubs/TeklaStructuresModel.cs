@@ -44,8 +44,7 @@ namespace Tekla.Structures.Model
             Directory.CreateDirectory(modelPath);
             if (!Models.TryGetValue(modelPath, out _current))
                 Models[modelPath] = _current = new ModelData { Path = modelPath };
-            foreach (var listener in _current.Listeners.ToList())
-                listener.OnModelLoad();
+            _current.Raise(listener => listener.OnModelLoad());
         }
 
         /// <summary>Raises ModelUnloading, then leaves no model open.</summary>
@@ -53,8 +52,7 @@ namespace Tekla.Structures.Model
         {
             if (_current == null)
                 return;
-            foreach (var listener in _current.Listeners.ToList())
-                listener.OnModelUnloading();
+            _current.Raise(listener => listener.OnModelUnloading());
             _current = null;
         }
     }
@@ -69,6 +67,13 @@ namespace Tekla.Structures.Model
         public readonly List<View> Views = new List<View>();
         public List<ModelObject> Selection = new List<ModelObject>();
         public List<View> SelectedViews = new List<View>();
+
+        /// <summary>Raises an event to a copy of the listeners, so a handler may register another.</summary>
+        public void Raise(Action<Events> raise)
+        {
+            foreach (var listener in Listeners.ToList())
+                raise(listener);
+        }
     }
 
     public class Model
@@ -131,8 +136,7 @@ namespace Tekla.Structures.Model
             Identifier.ID = ++model.LastId;
             model.Objects.Add(this);
             var changes = new List<ChangeData> { new ChangeData(this, ChangeData.ChangeTypeEnum.OBJECT_INSERT) };
-            foreach (var listener in model.Listeners.ToList())
-                listener.OnModelObjectChanged(changes);
+            model.Raise(listener => listener.OnModelObjectChanged(changes));
             return true;
         }
 

@@ -15,8 +15,7 @@ namespace Tekla.Structures.Model.UI
         {
             var model = ModelHandler.Current;
             model.Selection = objects.OfType<ModelObject>().Where(model.Objects.Contains).ToList();
-            foreach (var listener in model.Listeners.ToList())
-                listener.OnSelectionChange();
+            model.Raise(listener => listener.OnSelectionChange());
             return true;
         }
 
