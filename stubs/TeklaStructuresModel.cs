@@ -1,7 +1,7 @@
 // Stand-in for the Tekla Structures Open API (namespaces Tekla.Structures and Tekla.Structures.Model).
 // Tekla Structures is a CAD host that cannot run here: this is a plain in-memory model with a real folder
 // on disk, written from FenraVik's calls. It holds the members FenraVik calls, plus the few that the
-// host's side (the example and the tests) uses: ModelHandler.Open/Close, Assembly.SetMainPart/Add,
+// host's side (the example and the tests) uses: ModelHandler.Open/Close/Exit, Assembly.SetMainPart/Add,
 // ModelObject.SetReportProperty and ModelObject.GetPhase.
 using System;
 using System.Collections;
@@ -26,12 +26,14 @@ namespace Tekla.Structures
 namespace Tekla.Structures.Model
 {
     /// <summary>
-    /// Host side: opens and closes the one model. Each model folder keeps its content and listeners in
-    /// memory, so a new folder is a clean model and reopening a folder brings its content back.
+    /// Host side: opens and closes the one model. Each model folder keeps its content in memory, so a new
+    /// folder is a clean model and reopening a folder brings its content back. The listeners stay with the
+    /// host, whichever model is open.
     /// </summary>
     public static class ModelHandler
     {
         private static readonly Dictionary<string, ModelData> Models = new Dictionary<string, ModelData>();
+        internal static readonly List<Events> Listeners = new List<Events>();
         private static ModelData _current;
 
         internal static ModelData Current => _current ?? throw new InvalidOperationException("No model is open.");
@@ -44,7 +46,7 @@ namespace Tekla.Structures.Model
             Directory.CreateDirectory(modelPath);
             if (!Models.TryGetValue(modelPath, out _current))
                 Models[modelPath] = _current = new ModelData { Path = modelPath };
-            _current.Raise(listener => listener.OnModelLoad());
+            Raise(listener => listener.OnModelLoad());
         }
 
         /// <summary>Raises ModelUnloading, then leaves no model open.</summary>
@@ -52,8 +54,22 @@ namespace Tekla.Structures.Model
         {
             if (_current == null)
                 return;
-            _current.Raise(listener => listener.OnModelUnloading());
+            Raise(listener => listener.OnModelUnloading());
             _current = null;
+        }
+
+        /// <summary>Ends the Tekla session as Tekla's exit does: closes the model and drops every listener.</summary>
+        public static void Exit()
+        {
+            Close();
+            Listeners.Clear();
+        }
+
+        /// <summary>Raises an event to a copy of the listeners, so a handler may register another.</summary>
+        internal static void Raise(Action<Events> raise)
+        {
+            foreach (var listener in Listeners.ToList())
+                raise(listener);
         }
     }
 
@@ -63,17 +79,9 @@ namespace Tekla.Structures.Model
         public int LastId;
         public readonly List<ModelObject> Objects = new List<ModelObject>();
         public readonly List<Phase> Phases = new List<Phase>();
-        public readonly List<Events> Listeners = new List<Events>();
         public readonly List<View> Views = new List<View>();
         public List<ModelObject> Selection = new List<ModelObject>();
         public List<View> SelectedViews = new List<View>();
-
-        /// <summary>Raises an event to a copy of the listeners, so a handler may register another.</summary>
-        public void Raise(Action<Events> raise)
-        {
-            foreach (var listener in Listeners.ToList())
-                raise(listener);
-        }
     }
 
     public class Model
@@ -136,7 +144,7 @@ namespace Tekla.Structures.Model
             Identifier.ID = ++model.LastId;
             model.Objects.Add(this);
             var changes = new List<ChangeData> { new ChangeData(this, ChangeData.ChangeTypeEnum.OBJECT_INSERT) };
-            model.Raise(listener => listener.OnModelObjectChanged(changes));
+            ModelHandler.Raise(listener => listener.OnModelObjectChanged(changes));
             return true;
         }
 
@@ -360,8 +368,8 @@ namespace Tekla.Structures.Model
         public event Action ModelLoad;
         public event Action ModelUnloading;
 
-        /// <summary>Puts the listener on the open model.</summary>
-        public void Register() => ModelHandler.Current.Listeners.Add(this);
+        /// <summary>Puts the listener on the host: it hears every model opened from now on.</summary>
+        public void Register() => ModelHandler.Listeners.Add(this);
 
         internal void OnSelectionChange() => SelectionChange?.Invoke();
         internal void OnModelObjectChanged(List<ChangeData> changes) => ModelObjectChanged?.Invoke(changes);

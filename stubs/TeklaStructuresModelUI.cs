@@ -15,7 +15,7 @@ namespace Tekla.Structures.Model.UI
         {
             var model = ModelHandler.Current;
             model.Selection = objects.OfType<ModelObject>().Where(model.Objects.Contains).ToList();
-            model.Raise(listener => listener.OnSelectionChange());
+            ModelHandler.Raise(listener => listener.OnSelectionChange());
             return true;
         }
 

@@ -40,7 +40,7 @@ namespace FenraVik.Tests
             _panel.SwitchPropertyCommand.Execute(" ");
             Assert.Equal("TXT_PROFILE", _panel.Header);
 
-            ModelHandler.Open(TestModel.ModelPath);
+            TestModel.OpenNewModel();
             Assert.Equal("TXT_PROFILE", otherPanel.Header);
             Assert.Empty(otherPanel.FilteredParts);
 

@@ -34,10 +34,18 @@ namespace FenraVik.Tests
             phaseVisualizer.RefreshAllCommand.Execute(null);
             Assert.Single(phaseVisualizer.FilteredPhaseCollection);
 
-            // The model opened anew: the generic panel clears its list, the phase panel its phases.
-            ModelHandler.Open(TestModel.ModelPath);
+            // Another model opened: the generic panel clears its list, the phase panel its phases, and the
+            // assembly viewer hears the new model's selection.
+            TestModel.OpenNewModel();
             Assert.Empty(genericPanel.FilteredParts);
             Assert.Empty(phaseVisualizer.FilteredPhaseCollection);
+            var column = new Beam();
+            column.Insert();
+            var frame = new Assembly { Name = "B1" };
+            frame.SetMainPart(column);
+            frame.Insert();
+            new ModelObjectSelector().Select(new ArrayList { column });
+            Assert.Equal("B1", Assert.Single(assemblyViewer.DirectoryItems).Name);
         }
     }
 }

@@ -14,13 +14,17 @@ namespace FenraVik.Tests
         public static string PanelSaveFile =>
             Path.Combine(Path.GetDirectoryName(typeof(FenraVikViewModel).Assembly.Location), "panelsave.ini");
 
-        /// <summary>A first run: no saved panel settings, a new model folder.</summary>
+        /// <summary>A first run: Tekla started anew, no saved panel settings, a new model folder.</summary>
         public static FenraVikViewModel StartFenraVik()
         {
+            ModelHandler.Exit();
             File.Delete(PanelSaveFile);
-            ModelHandler.Open(Path.Combine(Path.GetTempPath(), "fenravik-" + Guid.NewGuid().ToString("N")));
+            OpenNewModel();
             return new FenraVikViewModel { Host = new Host() };
         }
+
+        public static void OpenNewModel() =>
+            ModelHandler.Open(Path.Combine(Path.GetTempPath(), "fenravik-" + Guid.NewGuid().ToString("N")));
 
         public static string ModelPath => new Model().GetInfo().ModelPath;
     }
