@@ -62,7 +62,8 @@ class NumericClassProperty : GenericProperty
         List<PartData> selectedParts = parts.Where(e => e.IsSelected).ToList();
         try
         {
-            foreach (PartData part in selectedParts)
+            // A group whose class is not a whole number has no numeric filter term; the others keep theirs.
+            foreach (PartData part in selectedParts.Where(e => int.TryParse(e.DataString, out _)))
             {
                 binaryFilters.Add(new BinaryFilterExpressionItem(
                     new BinaryFilterExpression(

@@ -136,14 +136,14 @@ namespace FenraVik.GenericViewer
         public void ShowAll()
         {
             // Restore Filters
-            var selectedViews = ViewHandler.GetSelectedViews();
+            var selectedViews = ShowInAllViews ? ViewHandler.GetAllViews() : ViewHandler.GetSelectedViews();
             if (selectedViews.Count > 0)
             {
                 while (selectedViews.MoveNext())
                 {
                     var selectedView = selectedViews.Current;
-                    // Only the selected views get their filter reset, even if the filter was
-                    // applied to all views.
+                    // All views get their filter reset where the filter went to all views, else the
+                    // selected views.
                     selectedView.ViewFilter = "\\!All";
                     selectedView.Modify();
                 }
@@ -379,6 +379,7 @@ namespace FenraVik.GenericViewer
             // copies.
             _allParts.Clear();
             FilteredParts = _allParts;
+            _onNewPartsData = null;
 
             RaisePropertyChanged(nameof(ApplyOnNewPartsEnabled));
         }
