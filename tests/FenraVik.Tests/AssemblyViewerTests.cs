@@ -37,6 +37,15 @@ namespace FenraVik.Tests
         }
 
         [Fact]
+        public void APartOfASubAssemblyShowsTheSubAssemblyWithNoErrorDialog()
+        {
+            var shown = TestModel.ShownMessages(() => Select(_subMain));
+
+            Assert.Equal("B1", Assert.Single(_viewer.DirectoryItems).Name);
+            Assert.Empty(shown);
+        }
+
+        [Fact]
         public void TwoSelectedObjectsLeaveTheTreeAsItWas()
         {
             Select(_main);

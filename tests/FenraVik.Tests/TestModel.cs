@@ -27,5 +27,22 @@ namespace FenraVik.Tests
             ModelHandler.Open(Path.Combine(Path.GetTempPath(), "fenravik-" + Guid.NewGuid().ToString("N")));
 
         public static string ModelPath => new Model().GetInfo().ModelPath;
+
+        /// <summary>What the Host's message dialog shows (the stand-in prints it) while the action runs.</summary>
+        public static string ShownMessages(Action action)
+        {
+            var shown = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(shown);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return shown.ToString();
+        }
     }
 }

@@ -384,12 +384,12 @@ namespace FenraVik.AssemblyViewer
                 // Берем последнюю найденную (верхнюю) Ассамблею
                 _currentAssembly = _ssAssemblies[_ssAssemblies.Count - 1];
 
-                // Relies on _assembly having been set by an earlier rebuild; the ID check uses
-                // Contains on strings, so ID 12 also matches inside 112.
-                var curAssemblyId = _assembly.Identifier.ID.ToString();
+                // Relies on _assembly having been set by an earlier rebuild: the tree's assembly must be
+                // the selected one or one of the assemblies above it.
+                var curAssemblyId = _assembly.Identifier.ID;
 
                 // Если это не та Ассамблея, по которой построено дерево, сообщаем об этом
-                if (!curAssemblyId.Contains(_currentAssembly.Identifier.ID.ToString()))
+                if (curAssemblyId != assembly.Identifier.ID && _ssAssemblies.All(e => e.Identifier.ID != curAssemblyId))
                 {
                     Host.UI.ShowMessageDialog("Something went wrong strange: 666266abyr7qkr0127fv");
                 }
@@ -401,10 +401,10 @@ namespace FenraVik.AssemblyViewer
 
             // Если список Ассамблей пуст, значит наша Ассамблея сидит сверху
             _currentAssembly = assembly;
-            var assemblyId = _assembly.Identifier.ID.ToString();
+            var assemblyId = _assembly.Identifier.ID;
 
             // Если Ассамблея та же, по которой построено дерево, то список не обновляем
-            if (!assemblyId.Contains(_currentAssembly.Identifier.ID.ToString()))
+            if (assemblyId != _currentAssembly.Identifier.ID)
             {
                 GetAssemblyHierarchy(_currentAssembly);
                 _assembly = _currentAssembly;
@@ -437,16 +437,15 @@ namespace FenraVik.AssemblyViewer
                 // hierarchy.
                 if (modelObjectEnumerator.GetSize() >= 2) return;
 
+                // Nothing selected: the tree is emptied.
+                if (modelObjectEnumerator.GetSize() == 0)
+                {
+                    DirectoryItems = new List<ViewerModelObject>();
+                    return;
+                }
+
                 while (modelObjectEnumerator.MoveNext())
                 {
-                    // GetSize is checked inside the loop, so with nothing selected MoveNext is
-                    // expected to fail first and this branch is not reached.
-                    if (modelObjectEnumerator.GetSize() == 0)
-                    {
-                        DirectoryItems.Clear();
-                        return;
-                    }
-
                     // Если это Ассамблея, то делаем все как выше написано
                     if (modelObjectEnumerator.Current is Assembly assembly)
                     {
@@ -481,6 +480,11 @@ namespace FenraVik.AssemblyViewer
             catch (Exception ex)
             {
                 Host.UI.ShowMessageDialog(ex.ToString());
+            }
+            finally
+            {
+                // The guard ends with the event, also where no tree was built.
+                _isSelectDisable = false;
             }
         }
 
