@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using FenraVik.PhaseVisualizer;
 using Tekla.Structures.Model;
@@ -68,7 +66,7 @@ namespace FenraVik.Tests
         }
 
         [Fact]
-        public void ShowAllResetsTheSelectedViewsAndClearsTheTicks()
+        public void ShowAllResetsTheSelectedOrAllViewsAndClearsTheTicks()
         {
             ViewHandler.SelectViews(_view1);
             Tick(3);
@@ -79,6 +77,11 @@ namespace FenraVik.Tests
             Assert.Null(_view1.FilterText);
             Assert.DoesNotContain(_panel.FilteredPhaseCollection, p => p.IsSelected);
             Assert.False(_panel.ApplyOnNewPartsEnabled);
+
+            _panel.AllViews = true;
+            Tick(3);
+            _panel.ShowAllCommand.Execute(null);
+            Assert.Null(_view2.FilterText);
         }
 
         [Fact]
@@ -106,18 +109,7 @@ namespace FenraVik.Tests
             Assert.Empty(_panel.FilteredPhaseCollection);
             Assert.Null(_panel.SelectedPhase);
 
-            var shown = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(shown);
-            try
-            {
-                _panel.RefreshAllCommand.Execute(null);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("No model is open.", shown.ToString());
+            Assert.Contains("No model is open.", TestModel.ShownMessages(() => _panel.RefreshAllCommand.Execute(null)));
         }
 
         private void Tick(params int[] phases)

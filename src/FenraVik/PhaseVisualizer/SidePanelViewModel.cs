@@ -269,10 +269,10 @@ namespace FenraVik.PhaseVisualizer
         /// <param name="parameter"></param>
         public void ShowAll(object parameter)
         {
-            // Clear the view filter for the selected views
-            ModelViewEnumerator selectedViews = ViewHandler.GetSelectedViews();
-            // With no view selected in the model, no filter is reset, though ticks are still
-            // cleared and phases reloaded.
+            // Clear the view filter for all views in all-views mode, else for the selected views
+            ModelViewEnumerator selectedViews = AllViews ? ViewHandler.GetAllViews() : ViewHandler.GetSelectedViews();
+            // With no view selected in the model (and not all views), no filter is reset, though
+            // ticks are still cleared and phases reloaded.
             if (selectedViews.Count > 0)
             {
                 while (selectedViews.MoveNext())
