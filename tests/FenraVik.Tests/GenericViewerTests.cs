@@ -148,7 +148,7 @@ namespace FenraVik.Tests
         public void TheUserAttributePropertyWorksOnTheSavedAttributesValues(object value, string search, string filter)
         {
             // Its Initialize names the WPF dialog, which .NET 10 cannot load: the saved name is set as Initialize sets it.
-            var property = new ListedPropertySeven { UserAttributeName = "LOT" };
+            var property = new UserAttributeProperty { UserAttributeName = "LOT" };
             var beam = new Beam();
             var rebar = new SingleRebar();
             foreach (var modelObject in new ModelObject[] { beam, rebar, new Assembly() })

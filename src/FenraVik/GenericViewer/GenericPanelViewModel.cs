@@ -22,13 +22,13 @@ namespace FenraVik.GenericViewer
     {
         private readonly List<GenericProperty> _properties = new List<GenericProperty>
         {
-            new ListedPropertyOne(),
+            new PositionProperty(),
             new NameProperty(),
             new ProfileProperty(),
             new MaterialProperty(),
             new FinishProperty(),
             new NumericClassProperty(),
-            new ListedPropertySeven()
+            new UserAttributeProperty()
         };
         
         private GenericProperty _currentProperty;

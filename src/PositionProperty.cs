@@ -13,7 +13,7 @@ using Tekla.Structures.Model.UI;
 /// Groups parts by the integer user property "POSITION". The key is fixed and is not chosen by the
 /// user.
 /// </summary>
-class ListedPropertyOne : GenericProperty
+class PositionProperty : GenericProperty
 {
     public override string PropertyId
     {

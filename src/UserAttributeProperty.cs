@@ -14,7 +14,7 @@ using Tekla.Structures.Model.UI;
 /// Groups model objects by one user attribute whose name is chosen at run time. Values may be
 /// string, int or double.
 /// </summary>
-class ListedPropertySeven : GenericProperty
+class UserAttributeProperty : GenericProperty
 {
     public override string PropertyId => "NAME";
 
