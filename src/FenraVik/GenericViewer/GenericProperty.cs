@@ -14,16 +14,16 @@ namespace FenraVik.GenericViewer
         /// <summary>
         /// Used for sorting is parts.
         /// </summary>
-        public virtual string PropertyId { get { return _profileId; } }
+        public virtual string PropertyId { get { return _propertyId; } }
 
         /// <summary>
         /// Both backing fields are readonly and never assigned here, so these return null unless
         /// overridden.
         /// </summary>
-        public virtual string PropertyName { get { return _profileName; } }
+        public virtual string PropertyName { get { return _propertyName; } }
 
-        private readonly string _profileName;
-        private readonly string _profileId;
+        private readonly string _propertyName;
+        private readonly string _propertyId;
 
         /// <summary>
         /// User property that we want to retrieve from assemblies and parts.
