@@ -186,7 +186,7 @@ namespace FenraVik.GenericViewer
             _events.ModelObjectChanged += ModelChanged;
             _events.ModelLoad += ModelOpenedUpdated;
             _events.Register();
-            InitiliazeProperties();
+            InitializeProperties();
         }
 
         private MenuItem BuildContextMenu(GenericProperty property)
@@ -199,7 +199,7 @@ namespace FenraVik.GenericViewer
             };
         }
 
-        private void InitiliazeProperties()
+        private void InitializeProperties()
         {
             string userAttributeName;
             try
@@ -373,7 +373,7 @@ namespace FenraVik.GenericViewer
 
         private void ModelOpenedUpdated()
         {
-            InitiliazeProperties();
+            InitializeProperties();
 
             // _allParts and FilteredParts become one list here, unlike in FilterParts, which
             // copies.
