@@ -21,20 +21,20 @@ namespace FenraVik.AssemblyViewer
 
             // super assembly
 
-            int hierarchyLevel1 = -1;
+            int hierarchyLevel = -1;
             // HIERARCHY_LEVEL stays -1 and POS stays empty when the report property cannot be
             // read. The same defaults apply to sub-assemblies.
-            assembly.GetReportProperty("HIERARCHY_LEVEL", ref hierarchyLevel1);
+            assembly.GetReportProperty("HIERARCHY_LEVEL", ref hierarchyLevel);
 
-            string objectPos1 = "";
-            assembly.GetReportProperty("POS", ref objectPos1);
+            string objectPos = "";
+            assembly.GetReportProperty("POS", ref objectPos);
 
             // The top assembly is the only node that starts expanded and selected.
             var directoryItem = new SubAssembly() {
                 Name = assembly.Name,
                 Assembly = assembly,
-                HierarchyLevel = hierarchyLevel1,
-                ObjectPos = objectPos1,
+                HierarchyLevel = hierarchyLevel,
+                ObjectPos = objectPos,
                 IsExpanded = true,
                 IsSelected = true
             };
@@ -45,21 +45,21 @@ namespace FenraVik.AssemblyViewer
 
             // parts
 
-            var main2 = assembly.GetMainPart() as Part;
-            string reportPosition3 = "";
-            main2.GetReportProperty("POSITION", ref reportPosition3);
+            var mainPart = assembly.GetMainPart() as Part;
+            string mainPosition = "";
+            mainPart.GetReportProperty("POSITION", ref mainPosition);
             // At the top level, sub-assemblies are added before the parts, so they come first.
             // Parts get fixed levels (66 for the main part, 99 for secondaries) instead of
             // HIERARCHY_LEVEL. Parts use the POSITION report property, and assemblies use POS.
             directoryItem.AddDirectoryItem(
-                new SubAssembly(){ObjectPos= reportPosition3, Part = main2, HierarchyLevel= 66, Name = (main2 as Part).Name });
+                new SubAssembly(){ObjectPos= mainPosition, Part = mainPart, HierarchyLevel= 66, Name = mainPart.Name });
             
             foreach (Part part in assembly.GetSecondaries())
             {
                 string reportPosition = "";
                 part.GetReportProperty("POSITION", ref reportPosition);
                 directoryItem.AddDirectoryItem(
-                    new SubAssembly() {ObjectPos= reportPosition, Part = part, HierarchyLevel = 99, Name = (part as Part).Name });
+                    new SubAssembly() {ObjectPos= reportPosition, Part = part, HierarchyLevel = 99, Name = part.Name });
             }
 
 
@@ -72,9 +72,7 @@ namespace FenraVik.AssemblyViewer
         {
             get
             {
-                var t = _rootDirectoryItem.Traverse(_rootDirectoryItem);
-
-                return t;
+                return _rootDirectoryItem.Traverse(_rootDirectoryItem);
             }            
         }
 
@@ -94,36 +92,36 @@ namespace FenraVik.AssemblyViewer
             // nested sub-assemblies.
             foreach (Assembly subAssembly in assembly.GetSubAssemblies())
             {
-                int hierarchyLevel2 = -1;
-                subAssembly.GetReportProperty("HIERARCHY_LEVEL", ref hierarchyLevel2);
-                string objectPos2="";
-                subAssembly.GetReportProperty("POS", ref objectPos2);
+                int hierarchyLevel = -1;
+                subAssembly.GetReportProperty("HIERARCHY_LEVEL", ref hierarchyLevel);
+                string objectPos="";
+                subAssembly.GetReportProperty("POS", ref objectPos);
 
-                var sAdirectoryItem = new SubAssembly()
+                var subDirectoryItem = new SubAssembly()
                 {
                     Name = subAssembly.Name,
                     Assembly = subAssembly,
-                    HierarchyLevel = hierarchyLevel2,
-                    ObjectPos = objectPos2
+                    HierarchyLevel = hierarchyLevel,
+                    ObjectPos = objectPos
                 };
 
-                var main = subAssembly.GetMainPart() as Part;
-                string reportPosition = "";
-                main.GetReportProperty("POSITION", ref reportPosition);
-                sAdirectoryItem.AddDirectoryItem(
-                    new SubAssembly() { ObjectPos = reportPosition, Part = main, HierarchyLevel = 66, Name = (main as Part).Name });
+                var mainPart = subAssembly.GetMainPart() as Part;
+                string mainPosition = "";
+                mainPart.GetReportProperty("POSITION", ref mainPosition);
+                subDirectoryItem.AddDirectoryItem(
+                    new SubAssembly() { ObjectPos = mainPosition, Part = mainPart, HierarchyLevel = 66, Name = mainPart.Name });
 
                 foreach (Part part in subAssembly.GetSecondaries())
                 {
-                    string reportPosition2 = "";
-                    part.GetReportProperty("POSITION", ref reportPosition2);
-                    sAdirectoryItem.AddDirectoryItem(
-                    new SubAssembly() { ObjectPos = reportPosition2, Part = part, HierarchyLevel = 99, Name = (part as Part).Name });
+                    string reportPosition = "";
+                    part.GetReportProperty("POSITION", ref reportPosition);
+                    subDirectoryItem.AddDirectoryItem(
+                    new SubAssembly() { ObjectPos = reportPosition, Part = part, HierarchyLevel = 99, Name = part.Name });
                 }
 
-                directoryItem.AddDirectoryItem(sAdirectoryItem);
+                directoryItem.AddDirectoryItem(subDirectoryItem);
 
-                ProvideDirectoryItems(sAdirectoryItem, subAssembly);
+                ProvideDirectoryItems(subDirectoryItem, subAssembly);
             }
 
 

@@ -34,11 +34,11 @@ namespace FenraVik.AssemblyViewer
         {
             var items = new List<ViewerModelObject>();
 
-            foreach (var subAssembly1 in subAssembly.Items)
+            foreach (var child in subAssembly.Items)
             {
-                Traverse(subAssembly1);
+                Traverse(child);
 
-                items.Add(subAssembly1);
+                items.Add(child);
             }
 
 
