@@ -129,7 +129,7 @@ namespace FenraVik.AssemblyViewer
         /// <summary>
         /// Ассамблеи на всю высоту
         /// </summary>
-        private List<Assembly> _ssAssemblies = new List<Assembly>();
+        private List<Assembly> _parentAssemblies = new List<Assembly>();
 
         /// <summary>
         /// Флаг того, что выбор пришел из события выбора в модели.
@@ -334,7 +334,7 @@ namespace FenraVik.AssemblyViewer
             {
                 // Parents are appended bottom-up, so the last element is always the topmost
                 // assembly.
-                _ssAssemblies.Add(parent);
+                _parentAssemblies.Add(parent);
                 FindAssemblies(parent);
             }
         }
@@ -373,23 +373,23 @@ namespace FenraVik.AssemblyViewer
             }
 
             // Прогоняем все Ассамблеи до верха модели, чтобы узнать где же они сидят
-            _ssAssemblies.Clear();
+            _parentAssemblies.Clear();
             _countAssemblies = 0;
             // Precondition: the list must be cleared first, since FindAssemblies only appends.
             FindAssemblies(assembly);
 
             // Если список Ассамблей не пуст, значит наша Ассамблея сидит в другой
-            if (_ssAssemblies.Count > 0)
+            if (_parentAssemblies.Count > 0)
             {
                 // Берем последнюю найденную (верхнюю) Ассамблею
-                _currentAssembly = _ssAssemblies[_ssAssemblies.Count - 1];
+                _currentAssembly = _parentAssemblies[_parentAssemblies.Count - 1];
 
                 // Relies on _assembly having been set by an earlier rebuild: the tree's assembly must be
                 // the selected one or one of the assemblies above it.
                 var curAssemblyId = _assembly.Identifier.ID;
 
                 // Если это не та Ассамблея, по которой построено дерево, сообщаем об этом
-                if (curAssemblyId != assembly.Identifier.ID && _ssAssemblies.All(e => e.Identifier.ID != curAssemblyId))
+                if (curAssemblyId != assembly.Identifier.ID && _parentAssemblies.All(e => e.Identifier.ID != curAssemblyId))
                 {
                     Host.UI.ShowMessageDialog("Something went wrong strange: 666266abyr7qkr0127fv");
                 }
