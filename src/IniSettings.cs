@@ -195,7 +195,7 @@ internal static class IniSettings
 
         public IniFile(string path)
         {
-            _path = new FileInfo(path).FullName.ToString();
+            _path = new FileInfo(path).FullName;
         }
 
         public void DeleteKey(string key, string section)

@@ -31,7 +31,7 @@ class PositionProperty : GenericProperty
         {
             foreach (var item in value.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries))
             {
-                if (str.ToString().StartsWith(item) || str == item)
+                if (str.StartsWith(item) || str == item)
                     return true;
             }
 

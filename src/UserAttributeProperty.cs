@@ -33,7 +33,7 @@ class UserAttributeProperty : GenericProperty
         if(value != null && part.Data is string str)
         {
             foreach (var item in value.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries))
-                if (str.ToString().StartsWith(item) || str == item)
+                if (str.StartsWith(item) || str == item)
                     return true;
             return false;
         }

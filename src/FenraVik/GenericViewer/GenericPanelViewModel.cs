@@ -220,7 +220,7 @@ namespace FenraVik.GenericViewer
 
             userAttributeName = _currentProperty.UserAttributeName;
             Header = _currentProperty.PropertyName +
-                     (!string.IsNullOrWhiteSpace(userAttributeName) ? ": " + userAttributeName + "" : string.Empty);
+                     (!string.IsNullOrWhiteSpace(userAttributeName) ? ": " + userAttributeName : string.Empty);
         }
 
         private void RefreshAll()
@@ -292,8 +292,7 @@ namespace FenraVik.GenericViewer
         private void SetCurrentViewFilter(string classificationFileName)
         {
             var selectedViews = ViewHandler.GetSelectedViews();
-            var showInAllViews = ShowInAllViews;
-            if (showInAllViews)
+            if (ShowInAllViews)
             {
                 selectedViews = ViewHandler.GetAllViews();
                 if (selectedViews.Count <= 0)
@@ -417,7 +416,7 @@ namespace FenraVik.GenericViewer
                 _currentProperty = newProperty;
 
                 Header = newProperty.PropertyName + (!string.IsNullOrWhiteSpace(newProperty.UserAttributeName)
-                             ? ": " + newProperty.UserAttributeName + ""
+                             ? ": " + newProperty.UserAttributeName
                              : string.Empty);
                 RefreshAll();
             }
