@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-// template-added
 using Tekla.Structures.Dialog;
-// template-added
 
 namespace FenraVik
 {
